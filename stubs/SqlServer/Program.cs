@@ -171,12 +171,13 @@ namespace SqlServer
         private static void Execute(SqliteConnection conn, byte[] message, BinaryWriter w)
         {
             BinaryReader r = new BinaryReader(new MemoryStream(message));
-            r.ReadBytes(r.ReadInt32() - 4 + 6);
+            r.ReadBytes(r.ReadInt32() - 4);
+            r.ReadBytes(6);
             SqliteCommand cmd = conn.CreateCommand();
             for (int i = 0; r.BaseStream.Position < message.Length; i++)
             {
                 string name = Encoding.Unicode.GetString(r.ReadBytes(r.ReadByte() * 2));
-                r.ReadBytes(1 + 1 + 2 + 5);
+                r.ReadBytes(1 + 1 + 2 + 5);  // status, NVARCHAR, max length, collation
                 int length = r.ReadUInt16();
                 string value = length == 0xFFFF ? null : Encoding.Unicode.GetString(r.ReadBytes(length));
                 if (i == 0) cmd.CommandText = value;
