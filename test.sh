@@ -73,5 +73,10 @@ fetch b $site/order.aspx
 check "order.aspx after sign-out goes to Login.aspx" at_login
 fetch h "${second[@]}"
 check "the signed-out token link no longer admits" at_login
+pids=()
+for i in 1 2 3 4 5; do (tmp=$tmp/$i; mkdir "$tmp"; post c Login.aspx username=alice pwd=abc blogin=登录; shows 成功进入) & pids+=($!); done
+together=0
+for pid in "${pids[@]}"; do wait $pid && together=$((together + 1)); done
+check "five sign-ins at the same time all sign in" '[ $together = 5 ]'
 echo "$passed passed, $failed failed"
 [ "$failed" = 0 ] || { cat "$tmp/start.log"; exit 1; }

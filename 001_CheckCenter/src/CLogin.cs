@@ -82,36 +82,38 @@ namespace CheckCenter
         
         private void Exec(string sql, params SqlParameter[] parameters)             
         {
-            SqlConnection conn = Connecter.GetConnection();                
+            using (SqlConnection conn = Connecter.CreateConnection())
+            using (SqlCommand cmd = new SqlCommand())
+            {
+                cmd.CommandType = CommandType.Text;
+                cmd.CommandText = sql;
+                cmd.Connection = conn;
+                cmd.Parameters.AddRange(parameters);
+                if (conn.State != ConnectionState.Open) conn.Open();
 
-            SqlCommand cmd = new SqlCommand();
-            cmd.CommandType = CommandType.Text;
-            cmd.CommandText = sql;
-            cmd.Connection = conn;
-            cmd.Parameters.AddRange(parameters);
-            if (conn.State != ConnectionState.Open) conn.Open();
-            
-            cmd.ExecuteNonQuery();
+                cmd.ExecuteNonQuery();
+            }
         }
 
         private DataSet CreateDs(string sql, params SqlParameter[] parameters)
         {
-            SqlConnection conn = Connecter.GetConnection();
-            
-            SqlCommand cmd = new SqlCommand();
-            cmd.CommandType = CommandType.Text;
-            cmd.CommandText = sql;
-            cmd.Connection = conn;
-            cmd.Parameters.AddRange(parameters);
+            using (SqlConnection conn = Connecter.CreateConnection())
+            using (SqlCommand cmd = new SqlCommand())
+            {
+                cmd.CommandType = CommandType.Text;
+                cmd.CommandText = sql;
+                cmd.Connection = conn;
+                cmd.Parameters.AddRange(parameters);
 
-            SqlDataAdapter da = new SqlDataAdapter();
-            DataSet ds = new DataSet();
-            da.SelectCommand = cmd;            
-            da.TableMappings.Add("Table", "Login");
-            
-            da.Fill(ds);
+                SqlDataAdapter da = new SqlDataAdapter();
+                DataSet ds = new DataSet();
+                da.SelectCommand = cmd;
+                da.TableMappings.Add("Table", "Login");
 
-            return ds;
+                da.Fill(ds);
+
+                return ds;
+            }
         }
         
     }
