@@ -6,13 +6,13 @@ set -e
 here=$(cd "$(dirname "$0")" && pwd)
 db=${1:-$here/weblogin.db}
 shift || true
-dotnet build -v q --nologo "$here/002_WebLogin/WebLogin.csproj"
+dotnet build -v q --nologo "$here/WebLogin/WebLogin.csproj"
 dotnet build -v q --nologo "$here/stubs/SqlServer/SqlServer.csproj"
 tmp=$(mktemp -d)
 trap 'kill $(jobs -p) 2>/dev/null; rm -rf "$tmp"' EXIT
 trap 'exit 130' INT TERM
-dotnet "$here/stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll" "$db" "$here/001_CheckCenter/schema.sql" "$@" &
-fastcgi-mono-server4 /applications=/:"$here/002_WebLogin/src" /socket=tcp:127.0.0.1:9000 &
+dotnet "$here/stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll" "$db" "$here/CheckCenter/schema.sql" "$@" &
+fastcgi-mono-server4 /applications=/:"$here/WebLogin/src" /socket=tcp:127.0.0.1:9000 &
 nginx -p "$tmp/" -c "$here/nginx.conf" &
 echo "Login.aspx: http://127.0.0.1:8080/Login.aspx"
 wait
