@@ -9,12 +9,11 @@ namespace CheckCenter
 	    
         public bool Logout(CKey ckey)
         {
-            string se;
+            string sql;
             DataSet ds;
 		
-            se = "select * from token where act_state='Y' and client_key=@client_key and token=@token and username=@username";
-            ds= new DataSet();
-            ds = CreateDs(se, Param("@client_key", ckey.client_key), Param("@token", ckey.token), Param("@username", ckey.user));
+            sql = "select * from token where act_state='Y' and client_key=@client_key and token=@token and username=@username";
+            ds = CreateDs(sql, Param("@client_key", ckey.client_key), Param("@token", ckey.token), Param("@username", ckey.user));
 
             if (ds.Tables["Login"].Rows.Count != 0)
             {		
@@ -28,12 +27,11 @@ namespace CheckCenter
         
         public bool UserCheck(CKey ckey)
         {
-            string se;
+            string sql;
             DataSet ds;
 
-            se = "select * from token where act_state='Y' and client_key=@client_key and token=@token and username=@username";
-            ds = new DataSet();
-            ds = CreateDs(se, Param("@client_key", ckey.client_key), Param("@token", ckey.token), Param("@username", ckey.user));
+            sql = "select * from token where act_state='Y' and client_key=@client_key and token=@token and username=@username";
+            ds = CreateDs(sql, Param("@client_key", ckey.client_key), Param("@token", ckey.token), Param("@username", ckey.user));
 
             if (ds.Tables["Login"].Rows.Count != 0)
             {                
@@ -52,9 +50,7 @@ namespace CheckCenter
             ckey.token = "";
             ckey.user = cuser.user;
 		    
-            DataSet ds = new DataSet();
-
-            ds = CreateDs("select * from Sys_user where username =@username and pwd =@pwd", Param("@username", cuser.user), Param("@pwd", cuser.pwd));
+            DataSet ds = CreateDs("select * from Sys_user where username =@username and pwd =@pwd", Param("@username", cuser.user), Param("@pwd", cuser.pwd));
 
             if (ds.Tables["Login"].Rows.Count != 0 )
             {
@@ -77,7 +73,7 @@ namespace CheckCenter
         
         private static SqlParameter Param(string name, string value)
         {
-            return new SqlParameter(name, (object)value ?? "");
+            return new SqlParameter(name, value ?? "");
         }
         
         private void Exec(string sql, params SqlParameter[] parameters)             
