@@ -59,8 +59,8 @@ namespace WebLogin
 
                 user.user = username.Text;
                 user.pwd = pwd.Text;
-                MyLogin test = new MyLogin();
-                key = test.UserLogin(user);
+                MyLogin login = new MyLogin();
+                key = login.UserLogin(user);
                 // An empty token from UserLogin is the only sign of a rejected name or password.
                 if (key.token == "")
                 {

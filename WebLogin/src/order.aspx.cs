@@ -20,8 +20,7 @@ namespace WebLogin
             }
             else
             {
-                CKey key = new CKey();
-                key = (CKey)System.Web.HttpContext.Current.Session["CurrentUser"];
+                CKey key = (CKey)System.Web.HttpContext.Current.Session["CurrentUser"];
                 Response.Write("成功进入");
                 // Every key field is HTML-encoded because it can come straight from the sign-in
                 // link's query string.
@@ -35,10 +34,9 @@ namespace WebLogin
         /// </summary>
         protected void Button1_Click(object sender, EventArgs e)
         {
-            MyLogin test = new MyLogin();
-            CKey key = new CKey();
-            key = (CKey)System.Web.HttpContext.Current.Session["CurrentUser"];
-            if(test.Logout(key))
+            MyLogin login = new MyLogin();
+            CKey key = (CKey)System.Web.HttpContext.Current.Session["CurrentUser"];
+            if(login.Logout(key))
             {
                 // Response.Clear drops the page output buffered so far, so only the alert script
                 // is sent ahead of the rest of the render.
