@@ -85,7 +85,7 @@ namespace CheckCenter
                 cmd.CommandText = sql;
                 cmd.Connection = conn;
                 cmd.Parameters.AddRange(parameters);
-                if (conn.State != ConnectionState.Open) conn.Open();
+                conn.Open();
 
                 cmd.ExecuteNonQuery();
             }
